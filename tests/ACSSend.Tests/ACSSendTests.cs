@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.IO;
 using Xunit;
 
 namespace ACSSend.Tests
@@ -18,12 +19,19 @@ namespace ACSSend.Tests
             using Folder folder = new Folder();
             folder.StartDrive(3);
 
-            string output = folder.Send("-port=3 ?DRVMDL VEL=20 ?VEL BOGUS");
+            string config = Path.Combine(folder.Path, "config");
+            string output = folder.Send("-port=3 ?DRVMDL VEL=20 ?VEL BOGUS", config);
 
             Assert.Equal("?DRVMDL ==> \"ACS Stand-in Drive\"\\rOK\\r\n" +
                          "VEL=20 ==> OK\\r\n" +
                          "?VEL ==> 20;\\rOK\\r\n" +
                          "BOGUS ==> ERR\\r\n", output);
+
+            // The communications log lands in the Logs folder of a data folder that did not exist yet
+            string log = File.ReadAllText(Path.Combine(config, "Fenlenex", "IxbeVik", "Logs", "__ACSCommLink.log"));
+            Assert.Contains(" ACSSend, Version=", log);
+            Assert.Contains(",==>VEL=20\n", log);
+            Assert.Contains(",<==20;\rOK\r\n", log);
         }
 
         [Fact]

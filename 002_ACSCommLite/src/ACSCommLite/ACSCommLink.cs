@@ -23,6 +23,7 @@ namespace ACSCommLink
             serialPort_ = new SerialPort();
             try
             {
+                IxbeVik.Environment.CreateDataFolders();
                 commLog = new StreamWriter(IxbeVik.Environment.DataFolderLogPathname("__ACSCommLink.log"), false);
                 commLog.AutoFlush = true;
                 commLog.WriteLine(string.Format("{0} {1}", startTime.ToString(), Assembly.GetEntryAssembly().ToString()));

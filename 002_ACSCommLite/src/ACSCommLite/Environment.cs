@@ -23,7 +23,7 @@ namespace IxbeVik
             {
                 string t = Pathname(CompanyName, ApplicationName);
 
-                return Pathname(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), t);
+                return Pathname(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.Create), t);
             }
         }
 
@@ -33,7 +33,7 @@ namespace IxbeVik
 
         public static string Pathname(string folder, string filename)
         {
-            return string.Format(@"{0}\{1}", folder, filename);
+            return string.Format(@"{0}\{1}", folder, filename).Replace('\\', Path.DirectorySeparatorChar);
         }
 
         #region Application Data Folder Pathnames
