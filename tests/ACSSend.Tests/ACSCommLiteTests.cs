@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using ACSCommLink;
 using Xunit;
@@ -36,6 +37,10 @@ namespace ACSSend.Tests
             Assert.Equal("ACS", Reply("\"ACS\"\rOK\r").ResponseValueString());
             Assert.Equal(2m, Reply("2;\rOK\r").ResponseValueDecimal());
             Assert.Throws<ApplicationException>(() => Reply("2\rOK\r").ResponseValueDecimal());
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // the drive's decimal point is a dot in any locale
+            Assert.Equal(2.5m, Reply("2.5;\rOK\r").ResponseValueDecimal());
+            CultureInfo.CurrentCulture = culture;
             Assert.Throws<ApplicationException>(() => Reply("2\rOK\r").ResponseValueLong());
             Assert.True(Reply("1;\rOK\r").ResponseValueBool());
             Assert.Throws<ApplicationException>(() => Reply("2;\rOK\r").ResponseValueBool());

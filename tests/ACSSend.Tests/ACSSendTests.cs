@@ -43,6 +43,9 @@ namespace ACSSend.Tests
 
             Assert.Contains("Unable to connect to ACS drive on port COM4 at 38400 baud", output);
             Assert.DoesNotContain("==>", output);
+
+            // Resetting a port that is not there reports the failed connection as well
+            Assert.Contains("Unable to connect to ACS drive on port COM4 at 38400 baud", folder.Send("-reset -port=COM4 VEL=20"));
         }
 
         [Fact]

@@ -174,7 +174,14 @@ namespace ACSSend
             resetPort.Handshake = System.IO.Ports.Handshake.RequestToSend;
             resetPort.BaudRate = erd.BaudRate;
             resetPort.PortName = erd.PortName;
-            resetPort.Open();
+            try
+            {
+                resetPort.Open();
+            }
+            catch (Exception)
+            {
+                // The port is missing or in use: ConnectToACSDrive reports the failed connection
+            }
             resetPort.Close();
             resetPort = null;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace ACSCommLink
 {
@@ -83,7 +84,7 @@ namespace ACSCommLink
             if(str.EndsWith(";"))
             {
                 str = TrimEndingSemicolonIfAny(str);
-                if(!decimal.TryParse(str, out num))
+                if(!decimal.TryParse(str, NumberStyles.Number, CultureInfo.InvariantCulture, out num))
                 {
                     throw new ApplicationException(ToString(string.Format("Unable to parse decimal value: {0}", ResponseValue())));
                 }
