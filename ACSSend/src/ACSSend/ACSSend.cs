@@ -59,7 +59,7 @@ namespace ACSSend
         /// Returns the number of command-line parameters that were processed.  Any additional remaining
         /// parameters must be commands and will be potentially sent to the ACS drive.
         /// </summary>
-        private static int ProcessSwitches(string[] args, ACSCommAPI erd)
+        private static int ProcessSwitches(string[] args, ACSCommAPI drive)
         {
             int argOffset = 0;
 
@@ -71,7 +71,7 @@ namespace ACSSend
                 Match m = Regex.Match(arg, @"-baud=([0-9\-]+)$", RegexOptions.IgnoreCase);
                 if (m.Success)
                 {
-                    erd.BaudRate = Int32.Parse(m.Groups[1].Value);
+                    drive.BaudRate = Int32.Parse(m.Groups[1].Value);
                     argOffset++;
                     continue;
                 }
@@ -80,7 +80,7 @@ namespace ACSSend
                 m = Regex.Match(arg, @"-port=([0-9\-]+)$", RegexOptions.IgnoreCase);
                 if (m.Success)
                 {
-                    erd.PortName = String.Format("COM{0}", m.Groups[1].Value);
+                    drive.PortName = String.Format("COM{0}", m.Groups[1].Value);
                     argOffset++;
                     continue;
                 }
@@ -89,7 +89,7 @@ namespace ACSSend
                 m = Regex.Match(arg, @"-port=COM([0-9\-]+)$", RegexOptions.IgnoreCase);
                 if (m.Success)
                 {
-                    erd.PortName = "COM" + m.Groups[1].Value;
+                    drive.PortName = "COM" + m.Groups[1].Value;
                     argOffset++;
                     continue;
                 }
@@ -124,32 +124,32 @@ namespace ACSSend
         {
             bool connected = false;
 
-            ACSCommAPI erd = ACSCommAPI.Instance;
+            ACSCommAPI drive = ACSCommAPI.Instance;
 
             if (resetDrive)
             {
                 ResetACSDrive();
             }
 
-            erd.Handshake = Handshake.None;
-            erd.Connect();
+            drive.Handshake = Handshake.None;
+            drive.Connect();
 
-            string status = erd.AutoBaud();
+            string status = drive.AutoBaud();
             if (!status.Contains("Connected") && !status.Contains("OK"))
             {
                 Console.WriteLine(status.Replace("\r", "\\r"));
             }
 
-            if (!erd.DriveConnected)
+            if (!drive.DriveConnected)
             {
-                Console.WriteLine("Unable to connect to {0} at {1}", erd.PortName, erd.BaudRate);
+                Console.WriteLine("Unable to connect to {0} at {1}", drive.PortName, drive.BaudRate);
             }
             else
             {
                 // Try three times before giving up to get a connection response from the ACS drive
                 for (int i=0; i<3; i++)
                 {
-                    ACSCommand drvMdlCommand = new ACSCommand("?DRVMDL", erd.CommLink);
+                    ACSCommand drvMdlCommand = new ACSCommand("?DRVMDL", drive.CommLink);
                     ACSCommandResponse drvMdlResponse = drvMdlCommand.Send();
                     if (drvMdlResponse.Response.Contains("ACS"))
                     {
@@ -168,12 +168,12 @@ namespace ACSSend
         /// </summary>
         private static void ResetACSDrive()
         {
-            ACSCommAPI erd = ACSCommAPI.Instance;
+            ACSCommAPI drive = ACSCommAPI.Instance;
 
             SerialPort resetPort = new System.IO.Ports.SerialPort();
             resetPort.Handshake = System.IO.Ports.Handshake.RequestToSend;
-            resetPort.BaudRate = erd.BaudRate;
-            resetPort.PortName = erd.PortName;
+            resetPort.BaudRate = drive.BaudRate;
+            resetPort.PortName = drive.PortName;
             try
             {
                 resetPort.Open();
