@@ -152,11 +152,9 @@ namespace ACSCommLink
 
         public ACSCommandResponse SendString(string str)
         {
-            ACSCommandResponse response;
-            ACSCommandResponse response1 = new ACSCommandResponse();
-            response1.Command = str;
-            response1.Response = commLink_.SendAndWaitForResponse(str);
-            response = response1;
+            ACSCommandResponse response = new ACSCommandResponse();
+            response.Command = str;
+            response.Response = commLink_.SendAndWaitForResponse(str);
             
             return response;
         }
@@ -171,8 +169,7 @@ namespace ACSCommLink
             {
                 if (respl[2].Contains("OK"))
                 {
-                    string bias = respl[0];
-                    val = uint.Parse(bias);
+                    val = uint.Parse(respl[0]);
                 }
             }
             catch (Exception exc)

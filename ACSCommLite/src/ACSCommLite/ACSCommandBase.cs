@@ -26,11 +26,9 @@ namespace ACSCommLink
 
         public ACSCommandResponse SendCommLinkString(string str)
         {
-            ACSCommandResponse response;
-            ACSCommandResponse response1 = new ACSCommandResponse();
-            response1.Command = str;
-            response1.Response = commLink_.SendAndWaitForResponse(str);
-            response = response1;
+            ACSCommandResponse response = new ACSCommandResponse();
+            response.Command = str;
+            response.Response = commLink_.SendAndWaitForResponse(str);
             
             return response;
         }

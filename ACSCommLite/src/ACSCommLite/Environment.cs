@@ -21,9 +21,7 @@ namespace IxbeVik
         {
             get
             {
-                string t = Pathname(CompanyName, ApplicationName);
-
-                return Pathname(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.Create), t);
+                return Pathname(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.Create), Pathname(CompanyName, ApplicationName));
             }
         }
 
